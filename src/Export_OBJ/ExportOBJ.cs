@@ -986,7 +986,7 @@ namespace Export_OBJ
     {
       var object_types_strs = new[] { Localization.LocalizeCommandOptionValue("NURBS", 71), Localization.LocalizeCommandOptionValue("Mesh", 72) };
 
-      var curve_type_strs = new[] { Localization.LocalizeCommandOptionValue("Curves", 73), Localization.LocalizeCommandOptionValue("Polylines", 74) };
+      var curve_type_strs = new[] { Localization.LocalizeCommandOptionValue("Polylines", 74), Localization.LocalizeCommandOptionValue("Curves", 73) };
 
       var object_names_strs = new[] { Localization.LocalizeCommandOptionValue("DoNotExportObjectNames", 75), Localization.LocalizeCommandOptionValue("ExportObjectsAsOBJGroups", 76), Localization.LocalizeCommandOptionValue("ExportObjectsAsOBJObjects", 77) };
 
