@@ -14,26 +14,10 @@ namespace Export_OBJ.Tests
     const string Options = "OBJ Export Options";
     const string DoNotShow = "Always use these settings. Do not show this dialog again.";
 
-    static ExportObjPlugIn Saved()
-    {
-      var plugin = Host.PlugIn;
-      plugin.ShowOptionsDialog = true;
-      plugin.MapZtoY = true;
-      plugin.SignificantDigits = 17;
-      plugin.EolType = FileObjWriteOptions.AsciiEol.CRLF;
-      plugin.ObjectType = FileObjWriteOptions.GeometryType.Meshes;
-      plugin.ExportMaterialDefinitions = true;
-      plugin.ExportObjectNames = FileObjWriteOptions.ObjObjectNames.None;
-      plugin.ExportGroupNameLayerNames = FileObjWriteOptions.ObjGroupNames.LayersAsOBJGroups;
-      plugin.NgonMode = FileObjWriteOptions.NGons.None;
-      plugin.SubDMeshing = FileObjWriteOptions.SubDMeshing.SurfaceLimit;
-      return plugin;
-    }
-
     [Fact]
     public void InteractiveExportWritesWhatTheDialogChose()
     {
-      var plugin = Saved();
+      var plugin = Host.Saved();
       string text;
       using (new Dialogs().Expect(Options, form =>
       {
@@ -56,7 +40,7 @@ namespace Export_OBJ.Tests
     [Fact]
     public void CancelWritesNothingAndSavesNothing()
     {
-      var plugin = Saved();
+      var plugin = Host.Saved();
       string text;
       using (new Dialogs().Expect(Options, form =>
       {
@@ -72,7 +56,7 @@ namespace Export_OBJ.Tests
     [Fact]
     public void OptionsButtonFollowsTheEnablingRulesAndSavesOnOk()
     {
-      var plugin = Saved();
+      var plugin = Host.Saved();
       using (new Dialogs().Expect(Options, form =>
       {
         var trim_curves = Find<RadioButton>(form, "Curves");
@@ -113,7 +97,7 @@ namespace Export_OBJ.Tests
     [Fact]
     public void DoNotShowAgainSkipsTheDialogUntilResetMessageBoxes()
     {
-      var plugin = Saved();
+      var plugin = Host.Saved();
       string text;
       using (new Dialogs()
         .Expect(Options, form =>

@@ -29,11 +29,7 @@ namespace Export_OBJ.Tests
     [Fact]
     public void HeadlessExportWritesTheMeshesWithTheSavedSettings()
     {
-      var plugin = Host.PlugIn;
-      plugin.ShowOptionsDialog = true;
-      plugin.MapZtoY = true;
-      plugin.SignificantDigits = 17;
-      plugin.EolType = FileObjWriteOptions.AsciiEol.CRLF;
+      var plugin = Host.Saved();
       string text;
       using (new Dialogs())
         Assert.Equal(WriteFileResult.Success, Host.Export(true, false, out text));

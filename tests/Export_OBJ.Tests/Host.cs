@@ -16,6 +16,23 @@ namespace Export_OBJ.Tests
   {
     public static ExportObjPlugIn PlugIn => (ExportObjPlugIn)RhinoApp.LoadPlugIn(typeof(ExportObjPlugIn).Assembly);
 
+    // The plug-in with the settings that the tests start from: Rhino's defaults, and a layer naming choice.
+    public static ExportObjPlugIn Saved()
+    {
+      var plugin = PlugIn;
+      plugin.ShowOptionsDialog = true;
+      plugin.MapZtoY = true;
+      plugin.SignificantDigits = 17;
+      plugin.EolType = FileObjWriteOptions.AsciiEol.CRLF;
+      plugin.ObjectType = FileObjWriteOptions.GeometryType.Meshes;
+      plugin.ExportMaterialDefinitions = true;
+      plugin.ExportObjectNames = FileObjWriteOptions.ObjObjectNames.None;
+      plugin.ExportGroupNameLayerNames = FileObjWriteOptions.ObjGroupNames.LayersAsOBJGroups;
+      plugin.NgonMode = FileObjWriteOptions.NGons.None;
+      plugin.SubDMeshing = FileObjWriteOptions.SubDMeshing.SurfaceLimit;
+      return plugin;
+    }
+
     // The export's result and the text of the file written, null where none was.
     public static WriteFileResult Export(bool headless, bool scripted, out string text)
     {
