@@ -531,21 +531,24 @@ namespace Eto.Forms
       }
     }
 
+    // The cells' sizes with the spacing between them and the padding around them.
+    static int Total(int[] sizes, int spacing, int padding)
+    {
+      return sizes.Sum() + spacing * Math.Max(0, sizes.Length - 1) + padding;
+    }
+
     internal override SystemDrawing.Size Measure()
     {
       MeasureCells(out var widths, out var heights);
-      return new SystemDrawing.Size(
-        widths.Sum() + Spacing.Width * (widths.Length - 1) + Padding.Left + Padding.Right,
-        heights.Sum() + Spacing.Height * Math.Max(0, heights.Length - 1) + Padding.Top + Padding.Bottom);
+      return new SystemDrawing.Size(Total(widths, Spacing.Width, Padding.Left + Padding.Right), Total(heights, Spacing.Height, Padding.Top + Padding.Bottom));
     }
 
     internal override void Arrange(SystemDrawing.Rectangle bounds)
     {
       base.Arrange(bounds);
-      var size = Measure();
       MeasureCells(out var widths, out var heights);
-      Share(widths, bounds.Width - size.Width, column => Enumerable.Range(0, Rows.Count).Any(row => HasCell(row, column) && Cell(row, column) == null));
-      Share(heights, bounds.Height - size.Height, row => Rows[row] == null);
+      Share(widths, bounds.Width - Total(widths, Spacing.Width, Padding.Left + Padding.Right), column => Enumerable.Range(0, Rows.Count).Any(row => HasCell(row, column) && Cell(row, column) == null));
+      Share(heights, bounds.Height - Total(heights, Spacing.Height, Padding.Top + Padding.Bottom), row => Rows[row] == null);
       int y = Padding.Top;
       for (int row = 0; row < heights.Length; row++)
       {
