@@ -1239,7 +1239,7 @@ namespace Export_OBJ
           }
         }
       }
-      return Result.Success;
+      return Rhino.Input.GetResult.Cancel == res ? Result.Cancel : Result.Success;
     }
   }
 }

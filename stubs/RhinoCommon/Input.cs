@@ -1,6 +1,6 @@
 // Stand-in for Rhino's SDK (RhinoCommon): Rhino's command line, read from the console. The prompt is printed
 // with its options as Name=Value; a typed Name=Value sets a list option, a toggle or an integer, a bare toggle name
-// flips it, and an empty line or the end of input ends the prompt.
+// flips it, an empty line or the end of input ends the prompt, and a line holding Escape cancels it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +11,8 @@ namespace Rhino.Input
   public enum GetResult
   {
     Option,
-    Nothing
+    Nothing,
+    Cancel
   }
 }
 
@@ -143,6 +144,8 @@ namespace Rhino.Input.Custom
         var line = Console.ReadLine();
         if (line == null || (line.Trim().Length == 0 && m_accept_nothing))
           return GetResult.Nothing;
+        if (line.Trim() == "\u001b")
+          return GetResult.Cancel;
         var typed = line.Split(new[] { '=' }, 2);
         var option = m_options.FirstOrDefault(o => string.Equals(o.Name, typed[0].Trim(), StringComparison.OrdinalIgnoreCase));
         var error = option == null ? "Unknown option: " + line.Trim() : option.Set(typed.Length > 1 ? typed[1].Trim() : null);

@@ -31,6 +31,15 @@ namespace Export_OBJ.Tests
     }
 
     [Fact]
+    public void EscapeAtThePromptCancelsTheExport()
+    {
+      string text = null;
+      using (new Dialogs())
+        Host.Typed("YUp=No\n\u001b\n", () => Assert.Equal(WriteFileResult.Cancel, Host.Export(false, true, out text)));
+      Assert.Null(text);
+    }
+
+    [Fact]
     public void MistakesAreToldAndAskedAgainWhileTheRestTakesEffect()
     {
       var plugin = Host.PlugIn;
