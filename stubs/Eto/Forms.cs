@@ -195,7 +195,7 @@ namespace Eto.Forms
       set
       {
         Form.StartPosition = WinForms.FormStartPosition.Manual;
-        Form.Location = new System.Drawing.Point(value.X, value.Y);
+        Form.Location = new SystemDrawing.Point(value.X, value.Y);
       }
     }
   }
@@ -281,7 +281,7 @@ namespace Eto.Forms
     // ContentAlignment has a bit a place: left, center, right, then a gap, in rows top, middle, bottom.
     void Align()
     {
-      ((WinForms.Label)m_native).TextAlign = (System.Drawing.ContentAlignment)(1 << ((int)m_text_alignment + 4 * (int)m_vertical_alignment));
+      ((WinForms.Label)m_native).TextAlign = (SystemDrawing.ContentAlignment)(1 << ((int)m_text_alignment + 4 * (int)m_vertical_alignment));
     }
   }
 
